@@ -74,7 +74,7 @@ namespace KGnLanguBD.Tests
 
             lObjLangu.AS_ApplyUpdates("ESCRITO", Encoding.UTF8.GetBytes("uno;"), 0, out lIntErrores, ref lObjOwnerData);
             lObjLangu.AS_ApplyUpdates("ESCRITO", Encoding.UTF8.GetBytes("dos;"), 0, out lIntErrores, ref lObjOwnerData);
-            lObjLangu.AS_Execute("ESCRITO", "tres;", ref lObjOwnerData, ref lObjOwnerData);
+            lObjLangu.AS_Execute("ESCRITO", "tres;", ref lObjParams, ref lObjOwnerData);
 
             Assert.Equal(0, lIntErrores);
             Assert.Equal("uno;dos;", Texto(lObjLangu.AS_GetRecords("ESCRITO", 2, out lIntLeidos, 0, null, ref lObjParams, ref lObjOwnerData)));
