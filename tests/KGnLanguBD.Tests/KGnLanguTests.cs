@@ -1,9 +1,12 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using KGnLanguBD;
 using KGnLanguServer;
 using Xunit;
@@ -201,6 +204,17 @@ namespace KGnLanguBD.Tests
             g_ObjHost = KGnLanguServicio.Abrir(g_IntPuerto);
             Assert.Equal(0, lObjLangu.EjecutarSQL(new object[] { "SELECT 1" }, out lObjDatos, out lStError));
             Assert.Equal("SELECT 1", ((object[])lObjDatos)[2]);
+
+            // Un AS_ApplyUpdates que vence su tiempo no se envía otra vez: el servidor ya puede haberlo aplicado
+            object lObjCanal = typeof(KGnLangu).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lObjLangu);
+            ((IContextChannel)lObjCanal).OperationTimeout = TimeSpan.FromSeconds(1);
+            object lObjProveedores = typeof(KGnLanguServicio).GetField("g_Proveedores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ManualResetEventSlim lObjTomado = new ManualResetEventSlim();
+            Task lObjOcupado = Task.Run(() => { lock (lObjProveedores) { lObjTomado.Set(); Thread.Sleep(3000); } });
+            lObjTomado.Wait();
+            Assert.Throws<COMException>(() => lObjLangu.AS_ApplyUpdates("LENTO", Encoding.UTF8.GetBytes("uno;"), 0, out lIntCantidad, ref lObjOwnerData));
+            lObjOcupado.Wait();
+            Assert.Equal("uno;", Texto(Conectar().AS_GetRecords("LENTO", -1, out lIntCantidad, 0, "", ref lObjParams, ref lObjOwnerData)));
         }
     }
 }

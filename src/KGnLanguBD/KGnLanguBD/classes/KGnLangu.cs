@@ -41,6 +41,7 @@ namespace KGnLanguBD
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object lobjRetorno; ;
+            DateTime lDtInicio = DateTime.Now;
             try
 	        {
                 lobjRetorno = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -64,6 +65,9 @@ namespace KGnLanguBD
             }
             catch (TimeoutException timeOutException)
             {
+                // Con todo su tiempo agotado, el servidor pudo ejecutar la llamada: no se repite
+                if (DateTime.Now - lDtInicio >= ((IContextChannel)this.com).OperationTimeout)
+                    throw new COMException(timeOutException.GetType().FullName + Message);
                 InicializaServer();
                 lobjRetorno = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (lobjRetorno == null)
@@ -503,6 +507,7 @@ namespace KGnLanguBD
             Object[] lobjParam1Aux;
             Object[] lobjParam2Aux;
             int lInt32Retorno;
+            DateTime lDtInicio = DateTime.Now;
 
             try
             {
@@ -529,6 +534,9 @@ namespace KGnLanguBD
             }
             catch (TimeoutException timeOutException)
             {
+                // Con todo su tiempo agotado, el servidor pudo ejecutar la llamada: no se repite
+                if (DateTime.Now - lDtInicio >= ((IContextChannel)this.com).OperationTimeout)
+                    throw new COMException(timeOutException.GetType().FullName + "  " + Message);
                 InicializaServer();
                 lobjParam1Aux = (Object[])pDataIN;
                 lInt32Retorno = this.com.EjecutarSQL(lobjParam1Aux, out lobjParam2Aux, out pStError);
