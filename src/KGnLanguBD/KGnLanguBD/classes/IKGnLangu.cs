@@ -7,7 +7,7 @@ namespace KGnLanguBD
     [Guid("CF7A3B5D-1564-4486-A2E5-30809184C185")]
     public interface IKGnLangu
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
 

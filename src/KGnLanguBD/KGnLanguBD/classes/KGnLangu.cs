@@ -20,8 +20,8 @@ namespace KGnLanguBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_StServidor;
+        private string g_StPuerto;
 
 
         public KGnLangu()
@@ -31,7 +31,7 @@ namespace KGnLanguBD
         private void InicializaServer()
         {
             
-            Set_Appserver(g_valueA,g_valueB);
+            Set_Appserver(g_StServidor,g_StPuerto);
             if (ProgramLogin(g_data_in, out  g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -263,12 +263,12 @@ namespace KGnLanguBD
            } 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
         
-            g_valueA = valueA;
-            g_valueB = valueB;
-            this.com = new ServiceWrapper<IKGnLanguWCF>(valueA, valueB).Channel;
+            g_StServidor = pStServidor;
+            g_StPuerto = pStPuerto;
+            this.com = new ServiceWrapper<IKGnLanguWCF>(pStServidor, pStPuerto).Channel;
         }
         
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
