@@ -40,7 +40,7 @@ namespace KGnLanguBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object lobjRetorno; ;
+            object lobjRetorno;
             DateTime lDtInicio = DateTime.Now;
             try
 	        {
@@ -316,8 +316,8 @@ namespace KGnLanguBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            Object[] lObjAux = new Object[] { };
-            Object[] lObjParam2Aux = new Object[] { };
+            Object[] lObjAux;
+            Object[] lObjParam2Aux;
             if (pDataIN is DBNull)
             {
                 lObjAux = new Object[1];
@@ -428,7 +428,7 @@ namespace KGnLanguBD
             {
                 Object[] lObjArrProgramaAux = (Object[])pArrPrograma;
 
-                Object[] lObjParam3Aux = new Object[] { };
+                Object[] lObjParam3Aux;
                 this.com.BuscarPathProgramaArreglo(lObjArrProgramaAux, pStParams, pStTipUsua, pStCodUsua, out lObjParam3Aux);
                 pDataOUT = lObjParam3Aux;
 
@@ -456,8 +456,7 @@ namespace KGnLanguBD
             try
             {
                 Object[] lObjarrAux = (Object[])pDataIN;
-                int liRetorno = this.com.GenerarRMT(lObjarrAux);
-                return liRetorno;
+                return this.com.GenerarRMT(lObjarrAux);
             }
             catch (FaultException faultException)
             {
